@@ -65,7 +65,7 @@ public class AdvancedNetSend
 
     private Socket _ListenSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
-    private Socket _WorkSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+    private Dictionary<System.Net.IPAddress, Socket> _WorkSockets = new Dictionary<System.Net.IPAddress, Socket>();
 
     private Dictionary<System.Net.IPAddress, int> _PortDict = new Dictionary<System.Net.IPAddress, int>();
 
@@ -198,14 +198,14 @@ public class AdvancedNetSend
 
         Socket LocalSocket = _ListenSocket.EndAccept(ar);
 
-        byte[] PortBuff = new byte[6];
+        byte[] PortBuff = new byte[4];
 
         //This needs to be a synchronizous connection
         LocalSocket.Receive(PortBuff);
 
         int SendOnPort = BitConverter.ToInt32(PortBuff, 0);
 
-        Pack LocalPackage = new Pack(LocalSocket, _DefaultBuffer);
+        Pack LocalPackage = new Pack(LocalSocket, new byte[40]);
 
 
         IPEndPoint EndPoint = LocalPackage.Sock.RemoteEndPoint as IPEndPoint;
@@ -226,8 +226,7 @@ public class AdvancedNetSend
             _ClientList.Add(ClientIP);
             if ((!_ClientsConnectetTo.Contains(ClientIP)))
             {
-                _WorkSocket.Connect(ClientIP, SendOnPort);
-                _ClientsConnectetTo.Add(ClientIP);
+                Connect(ClientIP, SendOnPort);
 
                 ClientEventArgs e = new ClientEventArgs(ClientIP);
 
@@ -318,9 +317,13 @@ public class AdvancedNetSend
 
         _ClientsConnectetTo.Add(IP);
 
+        //The connection leaves from the listening IP, so that the remote host connects back to it
+        Socket WorkSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+        WorkSocket.Bind(new IPEndPoint((_ListenSocket.LocalEndPoint as IPEndPoint).Address, 0));
+
         try
         {
-            _WorkSocket.Connect(EndPoint);
+            WorkSocket.Connect(EndPoint);
         }
         catch
         {
@@ -333,7 +336,8 @@ public class AdvancedNetSend
             throw new SocketException(10061);
         }
 
-        _WorkSocket.Send(BitConverter.GetBytes(_Port));
+        WorkSocket.Send(BitConverter.GetBytes(_Port));
+        _WorkSockets[IP] = WorkSocket;
 
         try
         {
@@ -359,25 +363,66 @@ public class AdvancedNetSend
         {
             EndPoint endpoint = LocalPackage.Sock.RemoteEndPoint;
 
-            LocalPackage.Sock.EndReceiveFrom(ar, ref endpoint);
+            //Read on until the header and then the whole package are in
+            RecieveRest(LocalPackage.Sock, LocalPackage.Buffer, LocalPackage.Sock.EndReceiveFrom(ar, ref endpoint));
 
-            DecryptPackage(LocalPackage.Buffer, LocalPackage.Sock);
+            byte[] Package = new byte[40 + BitConverter.ToInt32(LocalPackage.Buffer, 4) + BitConverter.ToInt32(LocalPackage.Buffer, 10) + BitConverter.ToInt32(LocalPackage.Buffer, 20)];
+            LocalPackage.Buffer.CopyTo(Package, 0);
+            RecieveRest(LocalPackage.Sock, Package, 40);
 
-            LocalPackage.Buffer = _DefaultBuffer;
+            DecryptPackage(Package, LocalPackage.Sock);
 
             LocalPackage.Sock.BeginReceiveFrom(LocalPackage.Buffer, 0, LocalPackage.Buffer.Length, SocketFlags.None, ref endpoint, NewRecieveFrom, LocalPackage);
         }
         catch (SocketException)
         {
+            ClientEventArgs e = new ClientEventArgs((LocalPackage.Sock.RemoteEndPoint as IPEndPoint).Address);
+
+            try { _ClientsConnectetTo.Remove(e.IP); }
+            catch { }
+
+            try { _ClientList.Remove(e.IP); }
+            catch { }
+
+            if (_WorkSockets.ContainsKey(e.IP))
+            {
+                _WorkSockets[e.IP].Close();
+                _WorkSockets.Remove(e.IP);
+            }
+
             Thread DiconnectThread = new Thread(ClientDisconnectThread);
             DiconnectThread.SetApartmentState(ApartmentState.STA);
-            DiconnectThread.Start(new ClientEventArgs((LocalPackage.Sock.RemoteEndPoint as IPEndPoint).Address));
+            DiconnectThread.Start(e);
+
+            LocalPackage.Sock.Close();
         }
         catch (Exception Err)
         {
             throw Err;
         }
 
+    }
+
+    private void RecieveRest(Socket Sock, byte[] Buffer, int Offset)
+    {
+        //Summery:
+        //Recieves from a socket until the buffer is full, a read of 0 bytes means the client disconnected
+
+        //Interface:
+        //RecieveRest(Sock, Buffer, Offset):
+        //	Sock = The socket to recieve from
+        //	Buffer = The buffer to fill
+        //	Offset = The number of bytes that are already in the buffer
+
+        while (Offset < Buffer.Length)
+        {
+            int Count = Sock.Receive(Buffer, Offset, Buffer.Length - Offset, SocketFlags.None);
+            if (Count == 0)
+            {
+                throw new SocketException(10054);
+            }
+            Offset += Count;
+        }
     }
 
     public void SendMessage(string Text)
@@ -628,7 +673,10 @@ public class AdvancedNetSend
         //SendBytes(Buffer):
         //	Buffer = The buffer to send
 
-        _WorkSocket.BeginSend(Buffer, 0, Buffer.Length, SocketFlags.None, NewByteSend, null);
+        foreach (Socket WorkSocket in _WorkSockets.Values)
+        {
+            WorkSocket.BeginSend(Buffer, 0, Buffer.Length, SocketFlags.None, NewByteSend, null);
+        }
     }
 
     private void NewByteSend(IAsyncResult ar)
@@ -646,7 +694,7 @@ public class AdvancedNetSend
         //	Buffer = The buffer to send
         //	IP = The client that gets the buffer
 
-        _WorkSocket.BeginSendTo(Buffer, 0, Buffer.Length, SocketFlags.None, new IPEndPoint(IP, _PortDict[IP]), NewByteSend, null);
+        _WorkSockets[IP].BeginSendTo(Buffer, 0, Buffer.Length, SocketFlags.None, new IPEndPoint(IP, _PortDict[IP]), NewByteSend, null);
     }
 
     public byte[] GeneratePackage(int Type, int IntegerContent, string StringContent, byte[] ByteContent)
@@ -743,7 +791,7 @@ public class AdvancedNetSend
         Array.Copy(Buffer, 10, StrBufLenBuf, 0, 10);
 
         //Transform the indexes to integers
-        int Type = BitConverter.ToInt16(TypeBuf, 0);
+        int Type = BitConverter.ToInt32(TypeBuf, 0);
         int IntBufLen = BitConverter.ToInt16(IntBufLenBuf, 0);
         int ByteBufLen = BitConverter.ToInt32(ByteBufLenBuf, 0);
         int StrBufLen = BitConverter.ToInt32(StrBufLenBuf, 0);
@@ -762,7 +810,7 @@ public class AdvancedNetSend
         Array.Copy(Buffer, ByteBufStartIndex, StrBuf, 0, ByteBufLen);
         Array.Copy(Buffer, StrBufStartIndex, ByteBuf, 0, StrBufLen);
 
-        int Int = BitConverter.ToInt16(IntBuf, 0);
+        int Int = BitConverter.ToInt32(IntBuf, 0);
         string Str = Encoding.ASCII.GetString(ByteBuf);
 
         IPEndPoint EndPoint = ActiveSocket.RemoteEndPoint as IPEndPoint;
@@ -860,13 +908,6 @@ public class AdvancedNetSend
         {
             ClientDisconnect(e);
         }
-
-        try { _ClientsConnectetTo.Remove(e.IP); }
-        catch { }
-
-        try { _ClientList.Remove(e.IP); }
-        catch { }
-        
     }
 
     protected virtual void OnMessageRecieved(MessageRecievedEventArgs e)
