@@ -3,6 +3,8 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 using static Loopback;
 
@@ -20,8 +22,16 @@ public class ConnectionTests
         B.SendMessage("back");
         Expect(AEvents, "Message 127.0.0.2 back");
 
+        //A sends on while C connects and A connects back to it
+        bool Connected = false;
+        int Sent = 0;
+        byte[] Nothing = A.GeneratePackage(0, 0, "", null);
+        Task Sending = Task.Run(() => { while (!Connected) { A.SendBytes(Nothing); Sent++; } });
+        SpinWait.SpinUntil(() => Sent > 100);
         C.Connect(IPAddress.Parse("127.0.0.1"), 47001);
         Expect(AEvents, "NewClient 127.0.0.3");
+        Connected = true;
+        Sending.Wait();
         A.SendMessageTo("only C", IPAddress.Parse("127.0.0.3"));
         A.SendMessage("all");
         Expect(CEvents, "Message 127.0.0.1 only C", "Message 127.0.0.1 all");
@@ -37,6 +47,12 @@ public class ConnectionTests
 
         Assert.Throws<SocketException>(() => A.Connect(IPAddress.Parse("127.0.0.1"), 47003));
         Expect(Events, "ConnectingFailed 127.0.0.1");
+
+        //A client whose port takes no connection: A's connect-back fails, and A accepts on
+        new TcpClient("127.0.0.1", 47002).Client.Send(BitConverter.GetBytes(47003));
+        Expect(Events, "ConnectingFailed 127.0.0.1");
+        Peer("127.0.0.2", 47002).Connect(IPAddress.Parse("127.0.0.1"), 47002);
+        Expect(Events, "NewClient 127.0.0.2");
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
@@ -45,5 +46,26 @@ public class PackageTests
         A.SendMessage("three");
         Expect(Events, "Package 127.0.0.1 100000 123456 custom 1,2,3", "Message 127.0.0.1 one", "Message 127.0.0.1 two", "Message 127.0.0.1 three");
         ExpectNoMore(Events);
+    }
+
+    [Fact]
+    public void MalformedPackageClosesItsConnection()
+    {
+        AdvancedNetSend A = Peer("127.0.0.1", 47010), B = Peer("127.0.0.2", 47010);
+        BlockingCollection<string> AEvents = Record(A), BEvents = Record(B);
+
+        //A message whose integer has 2 bytes, and a header whose byte content is above the 51.2 MB bound
+        byte[] ShortInteger = new byte[42], TooLong = new byte[40];
+        ShortInteger[0] = 1;
+        ShortInteger[4] = 2;
+        BitConverter.GetBytes(100000000).CopyTo(TooLong, 20);
+        foreach (byte[] Malformed in new[] { ShortInteger, TooLong })
+        {
+            B.Connect(IPAddress.Parse("127.0.0.1"), 47010);
+            Expect(AEvents, "NewClient 127.0.0.2");
+            B.SendBytes(Malformed);
+            Expect(AEvents, "ClientDisconnect 127.0.0.2");
+            Expect(BEvents, "ClientDisconnect 127.0.0.1");
+        }
     }
 }

@@ -226,7 +226,16 @@ public class AdvancedNetSend
             _ClientList.Add(ClientIP);
             if ((!_ClientsConnectetTo.Contains(ClientIP)))
             {
-                Connect(ClientIP, SendOnPort);
+                try
+                {
+                    Connect(ClientIP, SendOnPort);
+                }
+                catch (SocketException)
+                {
+                    //Connect raised ConnectingFailed, so there is no new client, and the server accepts on
+                    _ListenSocket.BeginAccept(NewClientConnection, null);
+                    return;
+                }
 
                 ClientEventArgs e = new ClientEventArgs(ClientIP);
 
@@ -337,7 +346,10 @@ public class AdvancedNetSend
         }
 
         WorkSocket.Send(BitConverter.GetBytes(_Port));
-        _WorkSockets[IP] = WorkSocket;
+        lock (_WorkSockets)
+        {
+            _WorkSockets[IP] = WorkSocket;
+        }
 
         try
         {
@@ -366,6 +378,15 @@ public class AdvancedNetSend
             //Read on until the header and then the whole package are in
             RecieveRest(LocalPackage.Sock, LocalPackage.Buffer, LocalPackage.Sock.EndReceiveFrom(ar, ref endpoint));
 
+            //A length below 0 or above the buffer's upper bound is no package, the connection is closed
+            foreach (int Length in new int[] { BitConverter.ToInt32(LocalPackage.Buffer, 4), BitConverter.ToInt32(LocalPackage.Buffer, 10), BitConverter.ToInt32(LocalPackage.Buffer, 20) })
+            {
+                if (Length < 0 || Length > _DefaultBuffer.Length)
+                {
+                    throw new InvalidDataException("Package length out of range");
+                }
+            }
+
             byte[] Package = new byte[40 + BitConverter.ToInt32(LocalPackage.Buffer, 4) + BitConverter.ToInt32(LocalPackage.Buffer, 10) + BitConverter.ToInt32(LocalPackage.Buffer, 20)];
             LocalPackage.Buffer.CopyTo(Package, 0);
             RecieveRest(LocalPackage.Sock, Package, 40);
@@ -374,8 +395,9 @@ public class AdvancedNetSend
 
             LocalPackage.Sock.BeginReceiveFrom(LocalPackage.Buffer, 0, LocalPackage.Buffer.Length, SocketFlags.None, ref endpoint, NewRecieveFrom, LocalPackage);
         }
-        catch (SocketException)
+        catch (Exception)
         {
+            //A lost connection or a malformed package closes the connection
             ClientEventArgs e = new ClientEventArgs((LocalPackage.Sock.RemoteEndPoint as IPEndPoint).Address);
 
             try { _ClientsConnectetTo.Remove(e.IP); }
@@ -384,10 +406,13 @@ public class AdvancedNetSend
             try { _ClientList.Remove(e.IP); }
             catch { }
 
-            if (_WorkSockets.ContainsKey(e.IP))
+            lock (_WorkSockets)
             {
-                _WorkSockets[e.IP].Close();
-                _WorkSockets.Remove(e.IP);
+                if (_WorkSockets.ContainsKey(e.IP))
+                {
+                    _WorkSockets[e.IP].Close();
+                    _WorkSockets.Remove(e.IP);
+                }
             }
 
             Thread DiconnectThread = new Thread(ClientDisconnectThread);
@@ -395,10 +420,6 @@ public class AdvancedNetSend
             DiconnectThread.Start(e);
 
             LocalPackage.Sock.Close();
-        }
-        catch (Exception Err)
-        {
-            throw Err;
         }
 
     }
@@ -673,9 +694,12 @@ public class AdvancedNetSend
         //SendBytes(Buffer):
         //	Buffer = The buffer to send
 
-        foreach (Socket WorkSocket in _WorkSockets.Values)
+        lock (_WorkSockets)
         {
-            WorkSocket.BeginSend(Buffer, 0, Buffer.Length, SocketFlags.None, NewByteSend, null);
+            foreach (Socket WorkSocket in _WorkSockets.Values)
+            {
+                WorkSocket.BeginSend(Buffer, 0, Buffer.Length, SocketFlags.None, NewByteSend, null);
+            }
         }
     }
 
@@ -694,7 +718,10 @@ public class AdvancedNetSend
         //	Buffer = The buffer to send
         //	IP = The client that gets the buffer
 
-        _WorkSockets[IP].BeginSendTo(Buffer, 0, Buffer.Length, SocketFlags.None, new IPEndPoint(IP, _PortDict[IP]), NewByteSend, null);
+        lock (_WorkSockets)
+        {
+            _WorkSockets[IP].BeginSendTo(Buffer, 0, Buffer.Length, SocketFlags.None, new IPEndPoint(IP, _PortDict[IP]), NewByteSend, null);
+        }
     }
 
     public byte[] GeneratePackage(int Type, int IntegerContent, string StringContent, byte[] ByteContent)
