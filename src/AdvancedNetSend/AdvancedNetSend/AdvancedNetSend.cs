@@ -379,7 +379,8 @@ public class AdvancedNetSend
             RecieveRest(LocalPackage.Sock, LocalPackage.Buffer, LocalPackage.Sock.EndReceiveFrom(ar, ref endpoint));
 
             //A length below 0 or above the buffer's upper bound is no package, the connection is closed
-            foreach (int Length in new int[] { BitConverter.ToInt32(LocalPackage.Buffer, 4), BitConverter.ToInt32(LocalPackage.Buffer, 10), BitConverter.ToInt32(LocalPackage.Buffer, 20) })
+            int[] Lengths = new int[] { BitConverter.ToInt32(LocalPackage.Buffer, 4), BitConverter.ToInt32(LocalPackage.Buffer, 10), BitConverter.ToInt32(LocalPackage.Buffer, 20) };
+            foreach (int Length in Lengths)
             {
                 if (Length < 0 || Length > _DefaultBuffer.Length)
                 {
@@ -387,7 +388,7 @@ public class AdvancedNetSend
                 }
             }
 
-            byte[] Package = new byte[40 + BitConverter.ToInt32(LocalPackage.Buffer, 4) + BitConverter.ToInt32(LocalPackage.Buffer, 10) + BitConverter.ToInt32(LocalPackage.Buffer, 20)];
+            byte[] Package = new byte[40 + Lengths[0] + Lengths[1] + Lengths[2]];
             LocalPackage.Buffer.CopyTo(Package, 0);
             RecieveRest(LocalPackage.Sock, Package, 40);
 
