@@ -831,19 +831,19 @@ public class AdvancedNetSend
 
         //Split and copy the diffrent buffers
         byte[] IntBuf = new byte[IntBufLen];
-        byte[] ByteBuf = new byte[StrBufLen];
-        byte[] StrBuf = new byte[ByteBufLen];
+        byte[] StrBuf = new byte[StrBufLen];
+        byte[] ByteBuf = new byte[ByteBufLen];
 
         Array.Copy(Buffer, IntBufStartIndex, IntBuf, 0, IntBufLen);
-        Array.Copy(Buffer, ByteBufStartIndex, StrBuf, 0, ByteBufLen);
-        Array.Copy(Buffer, StrBufStartIndex, ByteBuf, 0, StrBufLen);
+        Array.Copy(Buffer, ByteBufStartIndex, ByteBuf, 0, ByteBufLen);
+        Array.Copy(Buffer, StrBufStartIndex, StrBuf, 0, StrBufLen);
 
         int Int = BitConverter.ToInt32(IntBuf, 0);
-        string Str = Encoding.ASCII.GetString(ByteBuf);
+        string Str = Encoding.ASCII.GetString(StrBuf);
 
         IPEndPoint EndPoint = ActiveSocket.RemoteEndPoint as IPEndPoint;
 
-        PackageInfo PackInfo = new PackageInfo(Type, Int, Str, StrBuf, EndPoint.Address);
+        PackageInfo PackInfo = new PackageInfo(Type, Int, Str, ByteBuf, EndPoint.Address);
 
         if ((Type == 0))
         {
