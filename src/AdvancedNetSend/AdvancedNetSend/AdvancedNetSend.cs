@@ -336,9 +336,9 @@ public class AdvancedNetSend
         }
         catch
         {
-            Thread NewClientEvThread = new Thread(ConnectingFailedThread);
-            NewClientEvThread.SetApartmentState(ApartmentState.STA);
-            NewClientEvThread.Start(new ClientEventArgs(IP));
+            Thread ConnectingFailedEvThread = new Thread(ConnectingFailedThread);
+            ConnectingFailedEvThread.SetApartmentState(ApartmentState.STA);
+            ConnectingFailedEvThread.Start(new ClientEventArgs(IP));
 
             _ClientsConnectetTo.Remove(IP);
 
@@ -863,34 +863,34 @@ public class AdvancedNetSend
         }
     }
 
-    private void NewMessageRecieved(PackageInfo e)
+    private void NewMessageRecieved(PackageInfo PackInfo)
     {
 
-        MessageRecievedEventArgs tmpe = new MessageRecievedEventArgs(e.IP, e.StringContent);
+        MessageRecievedEventArgs e = new MessageRecievedEventArgs(PackInfo.IP, PackInfo.StringContent);
 
-        Thread NewClientEvThread = new Thread(MessageRecievedThread);
-        NewClientEvThread.SetApartmentState(ApartmentState.STA);
-        NewClientEvThread.Start(tmpe);
+        Thread MessageRecievedEvThread = new Thread(MessageRecievedThread);
+        MessageRecievedEvThread.SetApartmentState(ApartmentState.STA);
+        MessageRecievedEvThread.Start(e);
     }
 
-    private void NewFileRecieved(PackageInfo e)
+    private void NewFileRecieved(PackageInfo PackInfo)
     {
 
-        FileRecievedEventArgs tmpe = new FileRecievedEventArgs(e.IP, e.StringContent, e.ByteContent);
+        FileRecievedEventArgs e = new FileRecievedEventArgs(PackInfo.IP, PackInfo.StringContent, PackInfo.ByteContent);
 
-        Thread NewClientEvThread = new Thread(FileRecievedThread);
-        NewClientEvThread.SetApartmentState(ApartmentState.STA);
-        NewClientEvThread.Start(tmpe);
+        Thread FileRecievedEvThread = new Thread(FileRecievedThread);
+        FileRecievedEvThread.SetApartmentState(ApartmentState.STA);
+        FileRecievedEvThread.Start(e);
     }
 
-    private void NewUnknownPackageRecieved(PackageInfo e)
+    private void NewUnknownPackageRecieved(PackageInfo PackInfo)
     {
 
-        UnknownPackageEventArgs tmpe = new UnknownPackageEventArgs(e.Typ, e.IntContent, e.StringContent, e.ByteContent, e.IP);
+        UnknownPackageEventArgs e = new UnknownPackageEventArgs(PackInfo.Typ, PackInfo.IntContent, PackInfo.StringContent, PackInfo.ByteContent, PackInfo.IP);
 
-        Thread NewClientEvThread = new Thread(UnknownPackageRecievedThread);
-        NewClientEvThread.SetApartmentState(ApartmentState.STA);
-        NewClientEvThread.Start(tmpe);
+        Thread UnknownPackageEvThread = new Thread(UnknownPackageRecievedThread);
+        UnknownPackageEvThread.SetApartmentState(ApartmentState.STA);
+        UnknownPackageEvThread.Start(e);
 
     }
 
