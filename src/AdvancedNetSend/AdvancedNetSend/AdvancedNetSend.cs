@@ -607,21 +607,17 @@ public class AdvancedNetSend
         {
             HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create("http://checkip.dyndns.org");
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-            Stream Stream; StreamReader StreamReader; string ipstring; int FirstPos; int SecondPos; string ipstring2;
 
             if (!(response == null))
             {
-                Stream = response.GetResponseStream();
-                StreamReader = new StreamReader(Stream);
+                string Page = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                int FirstPos = Page.IndexOf(":") + 1;
+                int SecondPos = Page.IndexOf("<", FirstPos);
+                string IPString = Page.Substring(FirstPos, SecondPos - FirstPos).Trim();
 
-                ipstring = StreamReader.ReadToEnd();
-                FirstPos = ipstring.IndexOf(":") + 1;
-                SecondPos = ipstring.IndexOf("<", FirstPos);
-                ipstring2 = ipstring.Substring(FirstPos, SecondPos - FirstPos).Trim();
-
-                if (!(ipstring2.Length <= 7))
+                if (!(IPString.Length <= 7))
                 {
-                    ip = IPAddress.Parse(ipstring2);
+                    ip = IPAddress.Parse(IPString);
 
                     response.Close();
                 }
