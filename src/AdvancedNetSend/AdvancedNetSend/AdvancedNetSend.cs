@@ -342,7 +342,7 @@ public class AdvancedNetSend
 
             _ClientsConnectetTo.Remove(IP);
 
-            throw new SocketException(10061);
+            throw new SocketException((int)SocketError.ConnectionRefused);
         }
 
         WorkSocket.Send(BitConverter.GetBytes(_Port));
@@ -441,7 +441,7 @@ public class AdvancedNetSend
             int Count = Sock.Receive(Buffer, Offset, Buffer.Length - Offset, SocketFlags.None);
             if (Count == 0)
             {
-                throw new SocketException(10054);
+                throw new SocketException((int)SocketError.ConnectionReset);
             }
             Offset += Count;
         }
@@ -644,12 +644,12 @@ public class AdvancedNetSend
         if (!(FileBytes.Length >= _DefaultBuffer.Length))
         {
             Path = Path.Replace("\\", "/");
-            if (Path[Path.Length - 1] == Convert.ToChar("/"))
+            if (Path[Path.Length - 1] == '/')
             {
                 Path = Path.Remove(Path.Length - 1);
             }
 
-            int LastIndex = Path.LastIndexOf(Convert.ToChar("/"));
+            int LastIndex = Path.LastIndexOf('/');
             string FileName = Path.Remove(0, LastIndex + 1);
 
             SendBytes(GeneratePackage(2, 0, FileName, FileBytes));
@@ -670,12 +670,12 @@ public class AdvancedNetSend
         if (!(FileBytes.Length >= _DefaultBuffer.Length))
         {
             Path = Path.Replace("\\", "/");
-            if (Path[Path.Length - 1] == Convert.ToChar("/"))
+            if (Path[Path.Length - 1] == '/')
             {
                 Path = Path.Remove(Path.Length - 1);
             }
 
-            int LastIndex = Path.LastIndexOf(Convert.ToChar("/"));
+            int LastIndex = Path.LastIndexOf('/');
             string FileName = Path.Remove(0, LastIndex + 1);
 
             SendBytesTo(GeneratePackage(2, 0, FileName, FileBytes), IP);
