@@ -18,7 +18,7 @@ public class PackageTests
         string Folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         Directory.CreateDirectory(Folder);
         byte[] Data = new byte[3000000];
-        new System.Random(1).NextBytes(Data);
+        new Random(1).NextBytes(Data);
         File.WriteAllBytes(Path.Combine(Folder, "payload.bin"), Data);
         A.SendFile(Path.Combine(Folder, "payload.bin"));
 
