@@ -229,19 +229,17 @@ public class AdvancedNetSend
                 try
                 {
                     Connect(ClientIP, SendOnPort);
+
+                    ClientEventArgs e = new ClientEventArgs(ClientIP);
+
+                    Thread NewClientEvThread = new Thread(NewClientThread);
+                    NewClientEvThread.SetApartmentState(ApartmentState.STA);
+                    NewClientEvThread.Start(e);
                 }
                 catch (SocketException)
                 {
                     //Connect raised ConnectingFailed, so there is no new client, and the server accepts on
-                    _ListenSocket.BeginAccept(NewClientConnection, null);
-                    return;
                 }
-
-                ClientEventArgs e = new ClientEventArgs(ClientIP);
-
-                Thread NewClientEvThread = new Thread(NewClientThread);
-                NewClientEvThread.SetApartmentState(ApartmentState.STA);
-                NewClientEvThread.Start(e);
 
             }
         }
